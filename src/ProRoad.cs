@@ -347,9 +347,9 @@ namespace JALVIVIK.ProRoad {
                 int iterations = Mathf.RoundToInt(1 / inc);
                 float d = 0;
                 AnimationCurve offsetCurve; Vector3 from, to;
-                // When both ends are Offset, the ground height is kept and the eased offset goes
+                // When both ends are Relative, the ground height is kept and the eased offset goes
                 // into heightOffset. Otherwise the eased height replaces y and the offset stays 0.
-                if (m1.mode == Marker.Mode.Offset && m2.mode == Marker.Mode.Offset) {
+                if (m1.mode == Marker.Mode.Relative && m2.mode == Marker.Mode.Relative) {
                     offsetCurve = AnimationCurve.EaseInOut(0, m1.heightOffset, 1, m2.heightOffset);
                 } else {
                     from = TerrainTools.GetGroundPosition(BiarcInterpolation.Interpolate(a[0], a[1], 0));
@@ -369,7 +369,7 @@ namespace JALVIVIK.ProRoad {
                 for (int i = 0; i < iterations; i++, d += inc) {
                     Vector3 p = TerrainTools.GetGroundPosition(BiarcInterpolation.Interpolate(a[0], a[1], d));
                     float ho = 0;
-                    if (m1.mode == Marker.Mode.Offset && m2.mode == Marker.Mode.Offset) {
+                    if (m1.mode == Marker.Mode.Relative && m2.mode == Marker.Mode.Relative) {
                         ho = offsetCurve.Evaluate(d);
                     } else {
                         p.y = offsetCurve.Evaluate(d);
@@ -387,9 +387,9 @@ namespace JALVIVIK.ProRoad {
                     startLength, controlPoints[0].leftTilt, controlPoints[0].rightTilt,
                     controlPoints[0].heightOffset));
             } else {
-                // Any mode other than Offset takes the marker's height as absolute.
+                // Any mode other than Relative takes the marker's height as absolute.
                 Marker m = GetMarker(markers.childCount - 1);
-                if(m.mode == Marker.Mode.Offset) {
+                if(m.mode == Marker.Mode.Relative) {
                     controlPoints.Add(new ControlPoint(m.transform.position, true,
                     startLength, m.leftTilt, m.rightTilt, m.heightOffset));
                 } else {
@@ -792,7 +792,7 @@ namespace JALVIVIK.ProRoad {
                 flatnessData.end = distance;
                 Segment s = segments.segments[segments.GetType(i)];
                 flatnessData.mode = s.surfaceMode;
-                if (flatnessData.mode == Segment.SurfaceMode.FLAT) {
+                if (flatnessData.mode == Segment.SurfaceMode.SINGLE) {
                     flatnessData.startFlatness = s.flatness;
                     flatnessData.endFlatness = s.flatness;
                     flatnessData.startShoulderFlatness = s.shoulderFlatness;

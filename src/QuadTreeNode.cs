@@ -455,7 +455,7 @@ namespace JALVIVIK.ProRoad
 		/// If no edges cross, the triangles are either nested or apart, so testing one vertex of
 		/// each decides.
 		/// </summary>
-		private bool TriangleTriangleIntersection(Vector3Double a, Vector3Double b, Vector3Double c, Vector3Double p, Vector3Double q, Vector3Double r) {
+		private bool TriangleTriangleIntersection(Vector2Double a, Vector2Double b, Vector2Double c, Vector2Double p, Vector2Double q, Vector2Double r) {
 			// Test each edge of triangle 1 against the edges of triangle 2.
 			if (LineSegmentIntersection(a, b, p, q))
 				return true;

@@ -343,7 +343,7 @@ namespace JALVIVIK.ProRoad {
                 // iterations is the rounded reciprocal of inc, so points are spread evenly and d
                 // stays below 1. The pair's end comes from the next pair's first point or from the
                 // point added after the loop.
-                float inc = 1 / (m1.elevationResolution + 1);
+                float inc = 1f / (m1.elevationResolution + 1);
                 int iterations = Mathf.RoundToInt(1 / inc);
                 float d = 0;
                 AnimationCurve offsetCurve; Vector3 from, to;

@@ -276,7 +276,7 @@ namespace JALVIVIK.ProRoad {
                 up.y = fwd.y = 0;
                 widthHalf = meshWidth / 2.0f;
                 if ((fwd.x - up.x) * (arc2.m_center.z - up.z) - (fwd.z - up.z)
-                    * (arc2.m_center.x - up.x) > 0 && arc1.m_radius != 0) {
+                    * (arc2.m_center.x - up.x) > 0 && arc2.m_radius != 0) {
                     widthHalf = -widthHalf;
                 }
                 for (float u = ratio; u <= 1.00001f; u += (1 - ratio) / arc2.m_arcLen) {
@@ -495,7 +495,7 @@ namespace JALVIVIK.ProRoad {
                     - (dir.z - p1.z) * (arc1.m_center.x - p1.x) < 0 && arc1.m_radius != 0);
                 dir = p2 - b.right;
                 arc2.m_left = ((dir.x - p2.x) * (arc2.m_center.z - p2.z)
-                    - (dir.z - p2.z) * (arc2.m_center.x - p2.x) > 0 && arc1.m_radius != 0);
+                    - (dir.z - p2.z) * (arc2.m_center.x - p2.x) > 0 && arc2.m_radius != 0);
                 biarcChain.Add(new Arc[] { arc1, arc2 });
             }
             // Setting length also writes segments.length.

@@ -67,28 +67,6 @@ namespace JALVIVIK.ProRoad
                 roadBounds.Encapsulate(regions[sourcePolyIndex].bounds);
             }
 
-            //bounds needs to be at least a terrain unit wider than the polygon
-            if (Terrain.activeTerrain != null)
-            {
-                // The margin comes from Terrain.activeTerrain alone; without it the bounds are not
-                // widened.
-                int pixelError = Terrain.activeTerrain.terrainData.heightmapResolution;
-                float pixelWidth = Terrain.activeTerrain.terrainData.heightmapScale.x;
-                float pixelLength = Terrain.activeTerrain.terrainData.heightmapScale.z;
-                // Resolution is multiplied and divided out, so the margin is one heightmap cell:
-                // heightmapScale.x across and heightmapScale.z along.
-                pixelWidth = Terrain.activeTerrain.terrainData.heightmapResolution * pixelWidth / pixelError;
-                pixelLength = Terrain.activeTerrain.terrainData.heightmapResolution * pixelLength / pixelError;
-
-                // top and bottom are the low and high z edges, as the row test below shows, so
-                // these two calls grow the box one cell outward on every side.
-                roadBounds.Encapsulate(roadBounds.left - pixelWidth, roadBounds.top - pixelLength);
-                roadBounds.Encapsulate(roadBounds.right + pixelWidth, roadBounds.bottom + pixelLength);
-            }
-
-            List<Point> mesh = new List<Point>();
-            List<Triangle> mesh_triangles = new List<Triangle>();
-
             //find grid points within bounds of source polygon
             int pixelStep = 1;
 
@@ -100,6 +78,28 @@ namespace JALVIVIK.ProRoad
             {
                 pixelStep = 4;
             }
+
+            //bounds needs to be at least a terrain unit wider than the polygon
+            if (Terrain.activeTerrain != null)
+            {
+                // The margin comes from Terrain.activeTerrain alone; without it the bounds are not
+                // widened.
+                int pixelError = Terrain.activeTerrain.terrainData.heightmapResolution;
+                float pixelWidth = Terrain.activeTerrain.terrainData.heightmapScale.x;
+                float pixelLength = Terrain.activeTerrain.terrainData.heightmapScale.z;
+                // Resolution is multiplied and divided out, so the margin is one cell of the grid:
+                // pixelStep heightmap cells, heightmapScale.x across and heightmapScale.z along each.
+                pixelWidth = Terrain.activeTerrain.terrainData.heightmapResolution * pixelWidth / pixelError;
+                pixelLength = Terrain.activeTerrain.terrainData.heightmapResolution * pixelLength / pixelError;
+
+                // top and bottom are the low and high z edges, as the row test below shows, so
+                // these two calls grow the box one grid cell outward on every side.
+                roadBounds.Encapsulate(roadBounds.left - pixelWidth * pixelStep, roadBounds.top - pixelLength * pixelStep);
+                roadBounds.Encapsulate(roadBounds.right + pixelWidth * pixelStep, roadBounds.bottom + pixelLength * pixelStep);
+            }
+
+            List<Point> mesh = new List<Point>();
+            List<Triangle> mesh_triangles = new List<Triangle>();
 
             foreach (Terrain terrain in Terrain.activeTerrains)
             {

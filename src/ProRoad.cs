@@ -279,7 +279,8 @@ namespace JALVIVIK.ProRoad {
                     * (arc2.m_center.x - up.x) > 0 && arc2.m_radius != 0) {
                     widthHalf = -widthHalf;
                 }
-                for (float u = ratio; u <= 1.00001f; u += (1 - ratio) / arc2.m_arcLen) {
+                // A whole number of steps, so the last pair lands on the marker.
+                for (float u = ratio; u <= 1.00001f; u += (1 - ratio) / Mathf.Ceil(arc2.m_arcLen)) {
                     Vector3 p = BiarcInterpolation.Interpolate(arc1, arc2, u);
                     if (arc2.m_radius == 0) {
                         Vector3 offset = rotation * (p2 - p1).normalized * widthHalf;

@@ -13,13 +13,11 @@ namespace UnityEngine {
 
 		public bool hasChanged = true;
 
-		public Transform parent { get { return m_parent; } }
 		public int childCount { get { return m_children.Count; } }
 		public Transform GetChild(int index) { return m_children[index]; }
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
 		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; hasChanged = true; } }
-		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; hasChanged = true; } }
 		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; hasChanged = true; } }
 
 		public Vector3 position {
@@ -29,7 +27,10 @@ namespace UnityEngine {
 
 		public Quaternion rotation {
 			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
-			set { localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+			set {
+				m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
+				hasChanged = true;
+			}
 		}
 
 		public Vector3 right { get { return rotation * Vector3.right; } }

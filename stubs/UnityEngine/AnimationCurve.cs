@@ -34,7 +34,8 @@ namespace UnityEngine {
 			m_times.Insert(index, time);
 			m_values.Insert(index, value);
 			m_tangents.Insert(index, 0);
-			for (int i = 0; i < m_times.Count; i++) {
+			// Only the new key and its neighbours have new neighbours.
+			for (int i = System.Math.Max(index - 1, 0); i <= System.Math.Min(index + 1, m_times.Count - 1); i++) {
 				int a = System.Math.Max(i - 1, 0), b = System.Math.Min(i + 1, m_times.Count - 1);
 				m_tangents[i] = a == b ? 0 : (m_values[b] - m_values[a]) / (m_times[b] - m_times[a]);
 			}

@@ -159,7 +159,6 @@ namespace JALVIVIK.ProRoad {
 				if (m_closed) {
 					int lastSegmentTileId = Mathf.RoundToInt(controls[controls.Count-1].position * tileCount);
 					segment = controls[controls.Count-1].type;
-					segment = segments[segment].next;
 					for (;lastSegmentTileId < tileCount && lastSegmentTileId > 0; lastSegmentTileId++) {
 						segment = segments[segment].next;
 					}

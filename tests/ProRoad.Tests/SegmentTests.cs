@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +42,13 @@ namespace JALVIVIK.ProRoad.Tests {
 			Assert.Equal("BBBBBBBBBB", segments.GetString());
 			segments.SetSegmentType(0, 0);
 			Assert.Equal("AAAAABBBBB", segments.GetString());
+
+			// Tile 0 is the next of the last tile, so a chain A->B->C->D gives C after A, B.
+			segments.segments = new List<Segment> { new Segment(0, 1), new Segment(1, 2),
+				new Segment(2, 3), new Segment(3, 3) };
+			segments.controls.Clear();
+			segments.SetSegmentType(8, 0);
+			Assert.Equal("CDDDDDDDAB", segments.GetString());
 		}
 
 		[Fact]

@@ -33,6 +33,16 @@ namespace JALVIVIK.ProRoad.Tests {
 				|| Decal.IsPointInTriangle(point, quad[0], quad[2], quad[3]));
 			Assert.True(a == quad[0] && c == quad[2]);
 			root.Visualise(true);
+
+			// Children get a quad by its own triangles (a,b,c) and (a,c,d), so all of it is found.
+			List<Vector3> corners = new List<Vector3> { new Vector3(0, 0, 0), new Vector3(0.5f, 0, 0),
+				new Vector3(0.5f, 0, 0.5f), new Vector3(0, 0, 0.5f), new Vector3(2.9f, 0, 4.1f),
+				new Vector3(3.9f, 0, 3.1f), new Vector3(4.9f, 0, 4.1f), new Vector3(3.9f, 0, 5.1f),
+				new Vector3(7.5f, 0, 7.5f), new Vector3(8, 0, 7.5f), new Vector3(8, 0, 8), new Vector3(7.5f, 0, 8) };
+			QuadTreeNode three = Tree(corners, new List<int> { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 });
+			Assert.True(three.Check(new Vector3(3.8f, 0, 4.2f)));
+			Assert.True(three.GetQuad(new Vector3(4.2f, 0, 3.8f), ref a, ref b, ref c, ref d, ref index));
+			Assert.Equal(1, index);
 		}
 
 		[Fact]

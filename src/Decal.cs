@@ -519,8 +519,9 @@ namespace JALVIVIK.ProRoad
                             }
 
                             // e is the subject's own Point object, so setting its uv and type here
-                            // also changes that point in the shared mesh list.
-                            if (!e.inside)
+                            // also changes that point in the shared mesh list. Only on the last edge
+                            // has e passed every edge, so only there is it inside the mask.
+                            if (!e.inside && ii == maskPolygon.Count - 1)
                             {
                                 //assign uv
                                 e.uv = GetUV(maskPolygon[0], maskPolygon[1], maskPolygon[2], e.pos);

@@ -79,8 +79,10 @@ namespace JALVIVIK.ProRoad.Tests {
 			Vector3 p = new Vector3(1, 0, 1), q = new Vector3(5, 0, 1), r = new Vector3(1, 0, 5);
 			List<Point> subject = Points(a, b, c);
 			List<Point> mask = Points(p, q, r);
+			Point outside = subject[2];
 			Decal.Clipper_Intersection(ref subject, ref mask);
 			Assert.Equal(2, Area(subject), 0.001f);
+			Assert.False(outside.inside);
 			Assert.All(subject, s => Assert.Equal(s.pos.x, s.uv.x, 0.001f));
 
 			Vector3 away = new Vector3(10, 0, 0);

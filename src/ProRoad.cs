@@ -722,7 +722,7 @@ namespace JALVIVIK.ProRoad {
                         indices[i, 0] = 0;
                         // When closed, the last point duplicates the first, so the neighbour
                         // before the first span is the point before that duplicate.
-                        indices[i, 0] = !closed ? 0 : controlPoints.Count - 1;
+                        indices[i, 0] = !closed ? 0 : controlPoints.Count - 2;
                         indices[i, 1] = 0; indices[i, 2] = 1; indices[i, 3] = 2;
                     } else if (i == controlPoints.Count - 2) {
                         indices[i, 0] = controlPoints.Count - 3;

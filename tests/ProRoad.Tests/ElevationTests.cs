@@ -72,6 +72,9 @@ namespace JALVIVIK.ProRoad.Tests {
 			Assert.Equal(5, points[1].position.y, 0.01f);
 			Assert.Equal(road.length, points[2].distance, 0.01f);
 			Assert.Equal(points[0].position, points[2].position);
+			road.CreateElevation(ref points);
+			Assert.Equal(points[0].p1.y, points[0].c1.y, 0.01f);
+			Assert.Equal(points[1].p2.y, points[1].c2.y, 0.01f);
 		}
 
 		class FloatNear : IEqualityComparer<float> {

@@ -51,8 +51,9 @@ namespace JALVIVIK.ProRoad
 		public void SetProps(ProRoad newRoad, Type newType, bool newLeftSide, float newRoadPosition, float newLerpValue, float newRoadLerpValue) {
 			// A point keeps the road whose claim ranks highest. A higher Type wins, except over a
 			// RoadSide that already has a road, which gives way only to a road of lower order. At
-			// equal Type, a higher road order or a larger lerpValue wins.
-			if ((newType > type && (type != Type.RoadSide || road == null || road.order > newRoad.order)) || (newType == type && road.order < newRoad.order) || (newType == type && lerpValue < newLerpValue)) {
+			// equal Type, any road wins a point that has none, else a higher road order or a larger
+			// lerpValue wins.
+			if ((newType > type && (type != Type.RoadSide || road == null || road.order > newRoad.order)) || (newType == type && (road == null || road.order < newRoad.order)) || (newType == type && lerpValue < newLerpValue)) {
 				road = newRoad;
 				leftSide = newLeftSide;
 				type = newType;

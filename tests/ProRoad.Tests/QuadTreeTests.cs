@@ -103,6 +103,10 @@ namespace JALVIVIK.ProRoad.Tests {
 			Assert.Equal(Point.Type.Road, point.type);
 			point.SetFlatnessValues(0.5f, 2, 0.1f);
 			Assert.Equal(0.5f, point.flatness);
+
+			Point typed = new Point(Vector3.zero, Vector2.zero, Point.Type.Road);
+			typed.SetProps(low, Point.Type.Road, true, 1, 0.5f, 0);
+			Assert.Same(low, typed.road);
 		}
 
 		[Fact]

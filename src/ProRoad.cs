@@ -780,7 +780,7 @@ namespace JALVIVIK.ProRoad {
             float start = 0;
             // Length is split into pieces about one width long: 120 long and 12 wide gives 10
             // pieces of 12. Mesh i covers GetLength(i) of them.
-            int segmentCount = Mathf.RoundToInt(m_length / m_width);
+            int segmentCount = Mathf.Max(1, Mathf.RoundToInt(m_length / m_width));
             float segmentDistance = m_length / segmentCount;
             float distance = 0;
             int meshCount = segments.GetMeshCount();

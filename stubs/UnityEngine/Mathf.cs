@@ -11,6 +11,7 @@ namespace UnityEngine {
 		public static int RoundToInt(float f) { return (int)System.Math.Round(f, System.MidpointRounding.ToEven); }
 		public static float Ceil(float f) { return (float)System.Math.Ceiling(f); }
 		public static float Max(float a, float b) { return a > b ? a : b; }
+		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Abs(float f) { return System.Math.Abs(f); }
 		public static float Sqrt(float f) { return (float)System.Math.Sqrt(f); }
 		public static float Sin(float f) { return (float)System.Math.Sin(f); }

@@ -748,6 +748,9 @@ namespace JALVIVIK.ProRoad {
                     controlPoints[indices[i, 2]].position.y + controlPoints[indices[i, 2]].heightOffset);
                 Vector2 p3 = new Vector2(controlPoints[indices[i, 3]].distance,
                     controlPoints[indices[i, 3]].position.y + controlPoints[indices[i, 3]].heightOffset);
+                // Across the seam of a closed road the neighbour lies a full length away.
+                if (indices[i, 0] > indices[i, 1]) p0.x -= controlPoints[controlPoints.Count - 1].distance;
+                if (indices[i, 3] < indices[i, 2]) p3.x += controlPoints[controlPoints.Count - 1].distance;
                 calcControlPoints(p0, p1, p2, p3, out r0, out r1);
                 // The span results are written onto the control point itself.
                 controlPoints[i].p1 = p1; controlPoints[i].c1 = r0;

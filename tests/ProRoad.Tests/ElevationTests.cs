@@ -75,6 +75,15 @@ namespace JALVIVIK.ProRoad.Tests {
 			road.CreateElevation(ref points);
 			Assert.Equal(points[0].p1.y, points[0].c1.y, 0.01f);
 			Assert.Equal(points[1].p2.y, points[1].c2.y, 0.01f);
+
+			road.GetMarker(0).elevationResolution = 3;
+			points.Clear();
+			road.GetControlPoints(ref points);
+			road.CreateElevation(ref points);
+			for (int i = 0; i < points.Count - 1; i++) {
+				Assert.InRange(points[i].c1.x, points[i].p1.x, points[i].p2.x);
+				Assert.InRange(points[i].c2.x, points[i].p1.x, points[i].p2.x);
+			}
 		}
 
 		class FloatNear : IEqualityComparer<float> {

@@ -89,13 +89,12 @@ namespace JALVIVIK.ProRoad {
 				list[list.Count - 1][1]++;
 			}
 			// A closed road with a single run is split in two, so 7 tiles gives runs of 3 and 4.
-			// halfTileCount holds the full count before halving.
 			if (m_closed && list.Count == 1 && list[0][1] > 1) {
 				list.Add(new int[2]);
-				int halfTileCount = list[0][1];
+				int runTileCount = list[0][1];
 				list[0][1] /= 2;
 				list[1][0] = list[0][0];
-				list[1][1] = halfTileCount - list[0][1]; 
+				list[1][1] = runTileCount - list[0][1]; 
 			}
 			return list.Count;
 		}
@@ -115,10 +114,10 @@ namespace JALVIVIK.ProRoad {
 			}
 			if (m_closed && list.Count == 1 && list[0][1] > 1) {
 				list.Add(new int[2]);
-				int halfTileCount = list[0][1];
+				int runTileCount = list[0][1];
 				list[0][1] /= 2;
 				list[1][0] = list[0][0];
-				list[1][1] = halfTileCount - list[0][1]; 
+				list[1][1] = runTileCount - list[0][1]; 
 			}
 			return list[index][0];
 		}
@@ -135,10 +134,10 @@ namespace JALVIVIK.ProRoad {
 			}
 			if (m_closed && list.Count == 1 && list[0][1] > 1) {
 				list.Add(new int[2]);
-				int halfTileCount = list[0][1];
+				int runTileCount = list[0][1];
 				list[0][1] /= 2;
 				list[1][0] = list[0][0];
-				list[1][1] = halfTileCount - list[0][1]; 
+				list[1][1] = runTileCount - list[0][1]; 
 			}
 			return list[index][1];
 		}

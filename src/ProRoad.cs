@@ -280,7 +280,7 @@ namespace JALVIVIK.ProRoad {
                     widthHalf = -widthHalf;
                 }
                 // A whole number of steps, so the last pair lands on the marker.
-                for (float u = ratio; u <= 1.00001f; u += (1 - ratio) / Mathf.Ceil(arc2.m_arcLen)) {
+                for (float u = ratio; u <= 1 + epsilon; u += (1 - ratio) / Mathf.Ceil(arc2.m_arcLen)) {
                     Vector3 p = BiarcInterpolation.Interpolate(arc1, arc2, u);
                     if (arc2.m_radius == 0) {
                         Vector3 offset = rotation * (p2 - p1).normalized * widthHalf;

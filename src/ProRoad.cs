@@ -253,13 +253,11 @@ namespace JALVIVIK.ProRoad {
                 // units at ratio 0.75 steps 0.025. The epsilon keeps the final sample at u ==
                 // ratio from being lost to float accumulation.
                 for (float u = 0; u <= ratio + epsilon; u += ratio / arc1.m_arcLen) {
-                    Vector3 p;
-                    p = BiarcInterpolation.Interpolate(arc1, arc2, u);
+                    Vector3 p = BiarcInterpolation.Interpolate(arc1, arc2, u);
                     // A zero radius means a straight piece, offset perpendicular to the chord.
                     // Curved pieces are offset radially from the arc centre.
                     if (arc1.m_radius == 0) {
-                        Vector3 offset;
-                        offset = rotation * (p2 - p1).normalized * widthHalf;
+                        Vector3 offset = rotation * (p2 - p1).normalized * widthHalf;
                         vertices.Add(p + offset);
                         vertices.Add(p - offset);
                     } else {
@@ -719,7 +717,6 @@ namespace JALVIVIK.ProRoad {
             } else {
                 for (int i = 0; i < controlPoints.Count - 1; i++) {
                     if (i == 0) {
-                        indices[i, 0] = 0;
                         // When closed, the last point duplicates the first, so the neighbour
                         // before the first span is the point before that duplicate.
                         indices[i, 0] = !closed ? 0 : controlPoints.Count - 2;
@@ -728,7 +725,6 @@ namespace JALVIVIK.ProRoad {
                         indices[i, 0] = controlPoints.Count - 3;
                         indices[i, 1] = controlPoints.Count - 2;
                         indices[i, 2] = controlPoints.Count - 1;
-                        indices[i, 3] = controlPoints.Count - 1;
                         // When closed, the neighbour after the last span is point 1, skipping the
                         // duplicate first point.
                         indices[i, 3] = !closed ? controlPoints.Count - 1 : 1;
@@ -739,7 +735,7 @@ namespace JALVIVIK.ProRoad {
                 }
             }
             for (int i = 0; i < indices.Length / 4; i++) {
-                Vector2 r0 = Vector2.zero, r1 = Vector2.zero;
+                Vector2 r0, r1;
                 Vector2 p0 = new Vector2(controlPoints[indices[i, 0]].distance,
                     controlPoints[indices[i, 0]].position.y + controlPoints[indices[i, 0]].heightOffset);
                 Vector2 p1 = new Vector2(controlPoints[indices[i, 1]].distance,
@@ -808,10 +804,9 @@ namespace JALVIVIK.ProRoad {
                         SegmentFlatness prevFlatnessData = map[map.Count - 1];
                         if(prevFlatnessData.mode == Segment.SurfaceMode.TRANSITION) {
                             // Entries are copied out, changed and written back into the list.
-                            SegmentFlatness newFlatnessData = map[map.Count - 1];
-                            newFlatnessData.endFlatness = flatnessData.startFlatness;
-                            newFlatnessData.endShoulderFlatness = flatnessData.startShoulderFlatness;
-                            map[map.Count - 1] = newFlatnessData;
+                            prevFlatnessData.endFlatness = flatnessData.startFlatness;
+                            prevFlatnessData.endShoulderFlatness = flatnessData.startShoulderFlatness;
+                            map[map.Count - 1] = prevFlatnessData;
                         }
                     }
                 } else {
@@ -820,7 +815,6 @@ namespace JALVIVIK.ProRoad {
                         SegmentFlatness prevFlatnessData = map[map.Count - 1];
                         flatnessData.startFlatness = prevFlatnessData.endFlatness;
                         flatnessData.startShoulderFlatness = prevFlatnessData.endShoulderFlatness;
-                        map[map.Count - 1] = prevFlatnessData;
                     }
                 }
                 map.Add(flatnessData);

@@ -83,14 +83,10 @@ namespace JALVIVIK.ProRoad
             if (Terrain.activeTerrain != null)
             {
                 // The margin comes from Terrain.activeTerrain alone; without it the bounds are not
-                // widened.
-                int pixelError = Terrain.activeTerrain.terrainData.heightmapResolution;
+                // widened. It is one cell of the grid: pixelStep heightmap cells, heightmapScale.x
+                // across and heightmapScale.z along each.
                 float pixelWidth = Terrain.activeTerrain.terrainData.heightmapScale.x;
                 float pixelLength = Terrain.activeTerrain.terrainData.heightmapScale.z;
-                // Resolution is multiplied and divided out, so the margin is one cell of the grid:
-                // pixelStep heightmap cells, heightmapScale.x across and heightmapScale.z along each.
-                pixelWidth = Terrain.activeTerrain.terrainData.heightmapResolution * pixelWidth / pixelError;
-                pixelLength = Terrain.activeTerrain.terrainData.heightmapResolution * pixelLength / pixelError;
 
                 // top and bottom are the low and high z edges, as the row test below shows, so
                 // these two calls grow the box one grid cell outward on every side.
@@ -103,11 +99,9 @@ namespace JALVIVIK.ProRoad
 
             foreach (Terrain terrain in Terrain.activeTerrains)
             {
-                int terrainSpacing = terrain.terrainData.heightmapResolution;
+                int heightmapResolution = terrain.terrainData.heightmapResolution;
                 float pixWidth = terrain.terrainData.heightmapScale.x;
                 float pixLength = terrain.terrainData.heightmapScale.z;
-                pixWidth = terrain.terrainData.heightmapResolution * pixWidth / terrainSpacing;
-                pixLength = terrain.terrainData.heightmapResolution * pixLength / terrainSpacing;
 
                 float terrainStartX = terrain.transform.position.x;
                 float terrainStartZ = terrain.transform.position.z;
@@ -116,7 +110,7 @@ namespace JALVIVIK.ProRoad
                 int yStart = 0;
 
                 List<Point> temp = new List<Point>();
-                for (int zStep = 0; zStep < terrainSpacing; zStep += pixelStep)
+                for (int zStep = 0; zStep < heightmapResolution; zStep += pixelStep)
                 {
                     float z = terrainStartZ + (zStep * pixLength);
 
@@ -126,7 +120,7 @@ namespace JALVIVIK.ProRoad
                         continue;
                     }
 
-                    for (int xStep = 0; xStep < terrainSpacing; xStep += pixelStep)
+                    for (int xStep = 0; xStep < heightmapResolution; xStep += pixelStep)
                     {
                         float x = terrainStartX + (xStep * pixWidth);
 

@@ -45,8 +45,7 @@ namespace JALVIVIK.ProRoad
             List<Area> regions = new List<Area>();
             Area region = null;
 
-            int index = 0;
-            for (index = 0; index < triangles.Count; index++)
+            for (int index = 0; index < triangles.Count; index++)
             {
                 if (region == null)
                 {
@@ -106,8 +105,8 @@ namespace JALVIVIK.ProRoad
                 float terrainStartX = terrain.transform.position.x;
                 float terrainStartZ = terrain.transform.position.z;
 
-                int xStart = 0;
-                int yStart = 0;
+                int columns = 0;
+                int rows = 0;
 
                 List<Point> temp = new List<Point>();
                 for (int zStep = 0; zStep < heightmapResolution; zStep += pixelStep)
@@ -141,41 +140,41 @@ namespace JALVIVIK.ProRoad
                     // Set once, after the first row that produced points: temp was empty before
                     // that row, so its count is that row's width. Rows outside the z range are
                     // skipped and x positions repeat on every row, so later rows are expected to
-                    // add the same count, making temp a grid of xStart columns.
-                    if (xStart == 0 && temp.Count != 0)
+                    // add the same count, making temp a grid of that many columns.
+                    if (columns == 0 && temp.Count != 0)
                     {
-                        xStart = temp.Count;
+                        columns = temp.Count;
                     }
                 }
 
 
-                if (xStart > 0)
+                if (columns > 0)
                 {
-                    // With a single row or column (xStart or yStart of 1) no cells and no
+                    // With a single row or column (columns or rows of 1) no cells and no
                     // triangles are built, yet the points are still added to mesh.
-                    yStart = temp.Count / xStart;
+                    rows = temp.Count / columns;
 
                     //build mesh
-                    for (int x = 0; x < xStart - 1; x++)
+                    for (int x = 0; x < columns - 1; x++)
                     {
-                        for (int y = 0; y < yStart - 1; y++)
+                        for (int y = 0; y < rows - 1; y++)
                         {
-                            int iii = y * xStart + x;
+                            int cell = y * columns + x;
 
                             // Indices are offset by mesh.Count because this terrain's points are
                             // appended to mesh only after its triangles are built. Each cell is
-                            // cut along the diagonal from iii to iii + xStart + 1, where +1 is the
-                            // next column and +xStart the next row.
-                            Triangle triangle = new Triangle(mesh.Count + iii, mesh.Count + iii + xStart, mesh.Count + iii + xStart + 1);
+                            // cut along the diagonal from cell to cell + columns + 1, where +1 is the
+                            // next column and +columns the next row.
+                            Triangle triangle = new Triangle(mesh.Count + cell, mesh.Count + cell + columns, mesh.Count + cell + columns + 1);
                             mesh_triangles.Add(triangle);
-                            triangle = new Triangle(mesh.Count + iii, mesh.Count + iii + 1, mesh.Count + iii + xStart + 1);
+                            triangle = new Triangle(mesh.Count + cell, mesh.Count + cell + 1, mesh.Count + cell + columns + 1);
                             mesh_triangles.Add(triangle);
 
                             //two triangles per sample point - this creates a diamond pattern
-                            temp[iii].refCount += 2;
-                            temp[iii + 1].refCount += 1;
-                            temp[iii + xStart].refCount += 1;
-                            temp[iii + xStart + 1].refCount += 2;
+                            temp[cell].refCount += 2;
+                            temp[cell + 1].refCount += 1;
+                            temp[cell + columns].refCount += 1;
+                            temp[cell + columns + 1].refCount += 2;
                         }
                     }
 
@@ -242,7 +241,7 @@ namespace JALVIVIK.ProRoad
                                         {
                                             pointA.type = Point.Type.Road;
                                             Barycentric(new Vector3(pointA.pos.x, 0f, pointA.pos.z), mapPointA, mapPointB, mapPointC, out wA, out wB, out wC);
-                                            mesh[mesh_triangles[triangleIndex].a].uv = wA * (uvs)[region2.indexes[mapTriangleIndex]] + wB * (uvs)[region2.indexes[mapTriangleIndex + 1]] + wC * (uvs)[region2.indexes[mapTriangleIndex + 2]];
+                                            mesh[mesh_triangles[triangleIndex].a].uv = wA * uvs[region2.indexes[mapTriangleIndex]] + wB * uvs[region2.indexes[mapTriangleIndex + 1]] + wC * uvs[region2.indexes[mapTriangleIndex + 2]];
                                         }
                                     }
 
@@ -252,7 +251,7 @@ namespace JALVIVIK.ProRoad
                                         {
                                             pointB.type = Point.Type.Road;
                                             Barycentric(new Vector3(pointB.pos.x, 0f, pointB.pos.z), mapPointA, mapPointB, mapPointC, out wA, out wB, out wC);
-                                            mesh[mesh_triangles[triangleIndex].b].uv = wA * (uvs)[region2.indexes[mapTriangleIndex]] + wB * (uvs)[region2.indexes[mapTriangleIndex + 1]] + wC * (uvs)[region2.indexes[mapTriangleIndex + 2]];
+                                            mesh[mesh_triangles[triangleIndex].b].uv = wA * uvs[region2.indexes[mapTriangleIndex]] + wB * uvs[region2.indexes[mapTriangleIndex + 1]] + wC * uvs[region2.indexes[mapTriangleIndex + 2]];
                                         }
                                     }
 
@@ -262,7 +261,7 @@ namespace JALVIVIK.ProRoad
                                         {
                                             pointC.type = Point.Type.Road;
                                             Barycentric(new Vector3(pointC.pos.x, 0f, pointC.pos.z), mapPointA, mapPointB, mapPointC, out wA, out wB, out wC);
-                                            mesh[mesh_triangles[triangleIndex].c].uv = wA * (uvs)[region2.indexes[mapTriangleIndex]] + wB * (uvs)[region2.indexes[mapTriangleIndex + 1]] + wC * (uvs)[region2.indexes[mapTriangleIndex + 2]];
+                                            mesh[mesh_triangles[triangleIndex].c].uv = wA * uvs[region2.indexes[mapTriangleIndex]] + wB * uvs[region2.indexes[mapTriangleIndex + 1]] + wC * uvs[region2.indexes[mapTriangleIndex + 2]];
                                         }
                                     }
                                 }
@@ -314,11 +313,11 @@ namespace JALVIVIK.ProRoad
                             List<Point> clipPolygon = new List<Point>();
                             Dictionary<Vector3, int> area_index_hash = new Dictionary<Vector3, int>();
 
-                            int intersectlng = intersecting_mesh_indexes.Count;
+                            int intersectingCount = intersecting_mesh_indexes.Count;
 
                             {
                                 FastBounds sourceTriangleBounds = new FastBounds();
-                                for (int triangleIndex = 0; triangleIndex < intersectlng; triangleIndex += 3)
+                                for (int triangleIndex = 0; triangleIndex < intersectingCount; triangleIndex += 3)
                                 {
                                     Point pointA = mesh[intersecting_mesh_indexes[triangleIndex]];
                                     Point pointB = mesh[intersecting_mesh_indexes[triangleIndex + 1]];
@@ -409,15 +408,15 @@ namespace JALVIVIK.ProRoad
                                 }
 
                                 //check if mesh indexes are facing the correct way
-                                for (int iii = 0; iii < meshIndexes.Count; iii += 3)
+                                for (int i = 0; i < meshIndexes.Count; i += 3)
                                 {
                                     // Swapping the first two corners reverses the winding of
                                     // triangles that fail the facing check.
-                                    if (!Math.CheckTriangleFacing(mesh[meshIndexes[iii]].pos, mesh[meshIndexes[iii + 1]].pos, mesh[meshIndexes[iii + 2]].pos))
+                                    if (!Math.CheckTriangleFacing(mesh[meshIndexes[i]].pos, mesh[meshIndexes[i + 1]].pos, mesh[meshIndexes[i + 2]].pos))
                                     {
-                                        int tmpi = meshIndexes[iii];
-                                        meshIndexes[iii] = meshIndexes[iii + 1];
-                                        meshIndexes[iii + 1] = tmpi;
+                                        int tmpi = meshIndexes[i];
+                                        meshIndexes[i] = meshIndexes[i + 1];
+                                        meshIndexes[i + 1] = tmpi;
                                     }
                                 }
 
@@ -598,7 +597,7 @@ namespace JALVIVIK.ProRoad
             {
                 if (!Math.CheckTriangleFacing(polygonA[ii].pos, polygonA[ii + 1].pos, polygonA[ii + 2].pos))
                 {
-                    Point pnt = (polygonA)[ii];
+                    Point pnt = polygonA[ii];
                     polygonA[ii] = polygonA[ii + 1];
                     polygonA[ii + 1] = pnt;
                 }
@@ -834,10 +833,10 @@ namespace JALVIVIK.ProRoad
         /// </summary>
         public static bool LineSegmentIntersection(Vector3 p1, Vector3 p2, Vector3 p3, Vector3 p4)
         {
-            float A1 = p2.x - p1.x;//A1
-            float B1 = p2.z - p1.z;//B1
-            float A2 = p3.x - p4.x;//A2
-            float B2 = p3.z - p4.z;//B2	
+            float A1 = p2.x - p1.x;
+            float B1 = p2.z - p1.z;
+            float A2 = p3.x - p4.x;
+            float B2 = p3.z - p4.z;
             float denominator = (B1 * A2 - A1 * B2);
 
             if (denominator == 0.0f)

@@ -232,8 +232,7 @@ namespace JALVIVIK.ProRoad
 			SW = new QuadTreeNode(currentDepth + 1, boundsSW);
 			SE = new QuadTreeNode(currentDepth + 1, boundsSE);
 
-			int i;
-			for (i=0; i<vertices.Count; i += 4) {
+			for (int i=0; i<vertices.Count; i += 4) {
 				Vector2Double a = vertices[i];
 				Vector2Double b = vertices[i+1];
 				Vector2Double c = vertices[i+2];
@@ -373,19 +372,19 @@ namespace JALVIVIK.ProRoad
 					Vector2Double a2 = vertices[i];
 					a.x = (float)a2.x;
 					a.y = 0;
-					a.z = (float)vertices[i].y;
+					a.z = (float)a2.y;
 					Vector2Double b2 = vertices[i+1];
 					b.x = (float)b2.x;
 					b.y = 0;
-					b.z = (float)vertices[i+1].y;
+					b.z = (float)b2.y;
 					Vector2Double c2 = vertices[i+2];
 					c.x = (float)c2.x;
 					c.y = 0;
-					c.z = (float)vertices[i+2].y;
+					c.z = (float)c2.y;
 					Vector2Double d2 = vertices[i+3];
 					d.x = (float)d2.x;
 					d.y = 0;
-					d.z = (float)vertices[i+3].y;
+					d.z = (float)d2.y;
 					Debug.DrawLine(a, b, color, 78);
 					Debug.DrawLine(b, c, color, 78);
 					Debug.DrawLine(c, d, color, 78);

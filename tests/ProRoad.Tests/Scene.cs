@@ -8,8 +8,7 @@ using Xunit;
 
 namespace JALVIVIK.ProRoad.Tests {
 	/// <summary>
-	/// Builds the scenes of ../shared/JOBS.md as the engine would, and removes every terrain after
-	/// each test.
+	/// Builds the test scenes as the engine would, and removes every terrain after each test.
 	/// </summary>
 	public class Scene : IDisposable {
 		public static ProRoad Road() {
